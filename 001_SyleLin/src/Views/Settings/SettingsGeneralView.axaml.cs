@@ -1,0 +1,17 @@
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using SketchyLibrary.Classes;
+using SyleLin.ViewModels.Settings;
+
+namespace SyleLin.Views.Settings;
+
+public partial class SettingsGeneralView : UserControl
+{
+    /// <summary>
+    /// No DataContext is set here, so any must come from the hosting view.
+    /// </summary>
+    public SettingsGeneralView()
+    {
+        InitializeComponent();
+    }
+}
