@@ -7,13 +7,13 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Data.Core.Plugins;
 using Avalonia.Markup.Xaml;
 using Microsoft.Extensions.DependencyInjection;
-using CalviTo;
+using SketchyLibrary;
 using SyleLin.Services;
 using SyleLin.ViewModels;
 using SyleLin.Views;
 using AsyncImageLoader.Loaders;
-using CalviTo.Services.Crash;
-using CalviTo.Services.Logger;
+using SketchyLibrary.Services.Crash;
+using SketchyLibrary.Services.Logger;
 using IApplicationLifetime = Avalonia.Controls.ApplicationLifetimes.IApplicationLifetime;
 
 namespace SyleLin;
@@ -26,7 +26,7 @@ public class App : Application
 	public override void Initialize()
 	{
 		AvaloniaXamlLoader.Load(this);
-		var cacheDirectory = Path.Combine(DalleZo.AppDataDirectory, "Cache");
+		var cacheDirectory = Path.Combine(SketchyHelpers.AppDataDirectory, "Cache");
 		AsyncImageLoader.ImageLoader.AsyncImageLoader = new DiskCachedWebImageLoader(Path.Combine(cacheDirectory, "Images"));
 		AsyncImageLoader.ImageBrushLoader.AsyncImageLoader = new DiskCachedWebImageLoader(Path.Combine(cacheDirectory, "Images"));
 	}
@@ -100,7 +100,7 @@ public class App : Application
 				{
 					crashWindowViewModel.CrashDetails = crashDetails;
 					var crashWindow = new CrashWindow { DataContext = crashWindowViewModel };
-					PelbeZa.Log().Error("Crash! {crash}", crashDetails);
+					SketchyLogger.Log().Error("Crash! {crash}", crashDetails);
 					crashWindowViewModel.CloseAction += () => crashWindow.Close();
 					crashWindow.Show();
 				}

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using Avalonia;
-using CalviTo.Services.Crash;
+using SketchyLibrary.Services.Crash;
 
 namespace SyleLin;
 

@@ -1,7 +1,5 @@
-namespace SyleLin.Models
+namespace SyleLin.Models.ApiModels
 {
-    public class ApiModels
-    {
         public class LoginRequest
         {
             /// <summary>
@@ -86,5 +84,4 @@ namespace SyleLin.Models
                 return !string.IsNullOrWhiteSpace(version);
             }
         }
-    }
 }

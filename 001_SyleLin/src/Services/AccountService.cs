@@ -22,9 +22,11 @@ public class AccountService(ITokenStorage tokenStorageService) : IAccountService
 {
     public ObservableCollection<AvailableGame> AvailableGames { get; } = [];
     /// <summary>
-    /// Base address for every request. A new RestClient is built per call against it.
+    /// Base address for every request, from SYLELIN_API_URL when it is set. A new RestClient is
+    /// built per call against it.
     /// </summary>
-    private const string RequestUrl = "https://gamelauncher-api.example";
+    public static string RequestUrl =>
+        Environment.GetEnvironmentVariable("SYLELIN_API_URL") ?? "https://gamelauncher-api.example";
 
     public UserData UserData { get; set; }
 
@@ -151,8 +153,45 @@ public class AccountService(ITokenStorage tokenStorageService) : IAccountService
 
                 loginResponse.Success = true;
                 loginResponse.ResultMessage = "Success";
+                tokenStorageService.Save(new JwtModel
+                {
+                    Token = loginResponse.accessToken,
+                    RefreshToken = loginResponse.refreshToken,
+                    Expiry = loginResponse.expiry
+                });
             }
         }
+    }
+
+    /// <summary>
+    /// Returns null when the account was created. Otherwise it returns the server's reason, or
+    /// "Failed to Connect to the server!" when no answer came.
+    /// </summary>
+    public async Task<string?> Register(string username, string email, string password)
+    {
+        RestClient client = new(RequestUrl);
+
+        RestRequest request = new("account/register", Method.Post);
+        request.AddJsonBody(new { username, email, password });
+
+        RestResponse response = await client.ExecutePostAsync(request);
+
+        if (response.StatusCode != HttpStatusCode.OK)
+        {
+            SketchyLogger.Log().Warning(
+                "{ResponseResponseUri} {ResponseStatusCode} {ResponseErrorMessage}",
+                response.ResponseUri,
+                response.StatusCode,
+                response.ErrorMessage);
+            return string.IsNullOrEmpty(response.Content) ? "Failed to Connect to the server!" : response.Content;
+        }
+
+        SketchyLogger.Log()
+            .Information(
+                "{ResponseResponseUri} {ResponseStatusCode}",
+                response.ResponseUri,
+                response.StatusCode);
+        return null;
     }
 
     /// <summary>

@@ -28,7 +28,7 @@ public static class ServiceCollectionExtensions
         collection.AddTransient<SplashWindowViewModel>();
         collection.AddTransient<MainWindowViewModel>();
         collection.AddTransient<GameWindowViewModel>();
-        collection.AddTransient<SettingsWindowViewModel>();
+        collection.AddTransient<SettingsViewModel>();
         collection.AddTransient<SettingsGeneralViewModel>();
         collection.AddTransient<CrashWindowViewModel>();
         collection.AddTransient<SettingsProfileViewModel>();

@@ -7,6 +7,8 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CustomMessageBox.Avalonia;
 using LoadingIndicators.Avalonia;
+using SketchyLibrary;
+using SyleLin.Models.ApiModels;
 using SyleLin.Services;
 
 namespace SyleLin.ViewModels.Settings;
@@ -75,10 +77,12 @@ public partial class SettingsUpdatesViewModel : ViewModelBase
 
             if (result.Equals(MessageBoxResult.Yes))
             {
+                var archivePath = await DownloadUpdate(latestUpdate);
                 // The updater is expected next to the launcher binaries, with an .exe name
-                // everywhere except Linux.
+                // everywhere except Linux. It unpacks the archive it is given over that folder.
                 ProcessStartInfo startInfo = new()
                 {
+                    ArgumentList = { archivePath },
                     FileName = !OperatingSystem.IsLinux()
                         ? Path.Combine(AppContext.BaseDirectory, "updater.exe")
                         : Path.Combine(AppContext.BaseDirectory, "updater"),
@@ -105,6 +109,19 @@ public partial class SettingsUpdatesViewModel : ViewModelBase
         {
             ResetUpdateButton();
         }
+    }
+
+    /// <summary>
+    /// Saves this OS's update archive into the app data's Cache and returns its path.
+    /// </summary>
+    private static async Task<string> DownloadUpdate(GetLatestLauncheUpdateResponse update)
+    {
+        var address = OperatingSystem.IsLinux() ? update.linuxDownloadUrl : update.windowsDownloadUrl;
+        var archivePath = Path.Combine(SketchyHelpers.AppDataDirectory, "Cache", $"update-{update.version}.zip");
+        Directory.CreateDirectory(Path.GetDirectoryName(archivePath)!);
+        using HttpClient client = new();
+        await File.WriteAllBytesAsync(archivePath, await client.GetByteArrayAsync(address));
+        return archivePath;
     }
 
     private static void LaunchUpdaterLinux()

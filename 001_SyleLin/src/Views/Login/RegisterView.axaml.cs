@@ -21,24 +21,10 @@ namespace SyleLin.Views.Login;
 /// Text fields bind OneWayToSource, so the view model receives typed text but cannot prefill or
 /// clear the boxes.
 /// </summary>
-public class RegisterView : UserControl
+public partial class RegisterView : UserControl
 {
     public RegisterView()
     {
         InitializeComponent();
-    }
-
-    /// <summary>
-    /// Passing false skips loading the markup, leaving the control without its fields, bindings or
-    /// register button.
-    /// </summary>
-    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
-    [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-        }
     }
 }

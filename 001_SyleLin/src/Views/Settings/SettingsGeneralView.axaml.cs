@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using SketchyLibrary.Classes;
 using SyleLin.ViewModels.Settings;
 
 namespace SyleLin.Views.Settings;

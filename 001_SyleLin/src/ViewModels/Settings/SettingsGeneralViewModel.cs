@@ -1,0 +1,5 @@
+namespace SyleLin.ViewModels.Settings;
+
+public class SettingsGeneralViewModel : ViewModelBase
+{
+}
