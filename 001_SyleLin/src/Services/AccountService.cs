@@ -212,7 +212,7 @@ public class AccountService(ITokenStorage tokenStorageService) : IAccountService
             Authenticator = authenticator
         };
 
-        RestResponse response = await client.GetAsync(request);
+        RestResponse response = await client.ExecuteGetAsync(request);
 
         if (response.StatusCode != HttpStatusCode.OK)
         {
@@ -259,7 +259,7 @@ public class AccountService(ITokenStorage tokenStorageService) : IAccountService
 
         RestRequest request = new("GamesStore/GetGames", Method.Get);
 
-        RestResponse response = await client.GetAsync(request);
+        RestResponse response = await client.ExecuteGetAsync(request);
 
         if (response.StatusCode != HttpStatusCode.OK)
         {
@@ -316,7 +316,7 @@ public class AccountService(ITokenStorage tokenStorageService) : IAccountService
         RestRequest request = new(OperatingSystem.IsLinux() ?
             "GameLauncher/GetLatestLinuxVersion" : "GameLauncher/GetLatestWindowsVersion", Method.Get);
 
-        RestResponse response = await client.GetAsync(request);
+        RestResponse response = await client.ExecuteGetAsync(request);
 
         if (response.StatusCode != HttpStatusCode.OK)
         {

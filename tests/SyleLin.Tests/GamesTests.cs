@@ -1,0 +1,198 @@
+using System.Globalization;
+using Downloader;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Microsoft.Extensions.DependencyInjection;
+using SketchyLibrary;
+using SketchyLibrary.Models;
+using SyleLin.Controls;
+using SyleLin.Services;
+using SyleLin.Services.Download;
+using SyleLin.ViewModels;
+using SyleLin.Views;
+
+namespace SyleLin.Tests;
+
+public class GamesTests
+{
+	/// <summary>
+	/// The main window's games page and download bar, with the store list loaded.
+	/// </summary>
+	private static async Task<(GameWindowViewModel Page, DownloadManagerViewModel Bar)> GamesPage(IServiceProvider services)
+	{
+		var main = services.GetRequiredService<MainWindowViewModel>();
+		new MainWindow { DataContext = main }.Show();
+		var page = (GameWindowViewModel)main.CurrentPage;
+		await StandIn.Until(() => page.AvailableGames.Count + page.LibraryGames.Count == 3);
+		return (page, (DownloadManagerViewModel)main.StatusContent);
+	}
+
+	private static AvailableGame Download(GameWindowViewModel page, string name)
+	{
+		page.SelectedAvailableGame = page.AvailableGames.Single(game => game.Name == name);
+		Assert.Equal("Download", page.GameButtonText);
+		page.GameButtonClickCommand.Execute(null);
+		return page.SelectedAvailableGame;
+	}
+
+	private static void Click(DownloadQueItemControl item, string tip) =>
+		item.GetLogicalDescendants().OfType<Button>().Single(button => (string?)ToolTip.GetTip(button) == tip)
+			.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+	private static string Archive(string name) => Path.Combine(SketchyHelpers.AppDataDirectory, "Cache", "Downloads", name + ".zip");
+
+	[AvaloniaFact]
+	public async Task Header_switches_pages_and_keeps_one_games_page()
+	{
+		var services = await StandIn.SignedIn();
+		var main = services.GetRequiredService<MainWindowViewModel>();
+
+		var games = Assert.IsType<GameWindowViewModel>(main.CurrentPage);
+		Assert.IsType<DownloadManagerViewModel>(main.StatusContent);
+		Assert.Equal(services.GetRequiredService<IAccountService>().UserData.ProfilePictureUrl, main.ProfileImageUrl);
+		main.ShowSettingsCommand.Execute(null);
+		var settings = Assert.IsType<SettingsViewModel>(main.CurrentPage);
+		main.ShowGamesCommand.Execute(null);
+		Assert.Same(games, main.CurrentPage);
+		main.ShowSettingsCommand.Execute(null);
+		Assert.NotSame(settings, main.CurrentPage);
+	}
+
+	[AvaloniaFact]
+	public async Task Games_page_greets_the_user_and_offers_only_store_games_not_in_the_library()
+	{
+		var services = await StandIn.SignedIn();
+		var accounts = services.GetRequiredService<IAccountService>();
+		await accounts.GetStoreGames();
+		var owned = accounts.AvailableGames.Single(game => game.Name == "Small");
+		services.GetRequiredService<ISettingsService>().Settings.LibraryGames.Add(new LibraryGame { Name = owned.Name, Guid = owned.Guid });
+
+		var (page, _) = await GamesPage(services);
+
+		Assert.Equal($"Hello, {accounts.UserData.UserName}!", page.UserName);
+		Assert.Equal(["Large", "Extra"], page.AvailableGames.Select(game => game.Name));
+		Assert.Equal("Small", page.SelectedGame.Name);
+		Assert.Equal("Play", page.GameButtonText);
+		Assert.True(page.LibraryGameStatsVisible);
+		page.SelectedAvailableGame = page.AvailableGames[0];
+		Assert.Equal("Download", page.GameButtonText);
+		Assert.Null(page.SelectedLibraryGame);
+		Assert.False(page.LibraryGameStatsVisible);
+	}
+
+	[AvaloniaFact]
+	public async Task Download_installs_the_game_and_moves_it_to_the_library()
+	{
+		var services = await StandIn.SignedIn();
+		var (page, _) = await GamesPage(services);
+
+		var game = Download(page, "Small");
+		Assert.False(game.ButtonActive);
+		await StandIn.Until(() => page.LibraryGames.Count == 1);
+
+		var installed = page.LibraryGames.Single();
+		Assert.Equal(Path.Combine(SketchyHelpers.AppDataDirectory, "Library", "Small", "Small.exe"), installed.GameExecutablePath);
+		Assert.True(File.Exists(installed.GameExecutablePath));
+		Assert.False(File.Exists(Archive("Small")));
+		Assert.DoesNotContain(game, page.AvailableGames);
+		Assert.Contains(installed, services.GetRequiredService<ISettingsService>().Settings.LibraryGames);
+	}
+
+	[AvaloniaFact]
+	public async Task Download_bar_pauses_resumes_and_cancels_the_download()
+	{
+		var services = await StandIn.SignedIn();
+		var (page, bar) = await GamesPage(services);
+		var game = Download(page, "Large");
+		await StandIn.Until(() => bar.DownloadProgressText.Contains("left"));
+		Assert.Equal("Large", bar.DownloadTitleText);
+
+		bar.PauseDownloadCommand.Execute(null);
+		Assert.Equal("Resume", bar.PauseButtonText);
+		await StandIn.Until(() => bar.DownloadProgressText == "Paused");
+		var size = new FileInfo(Archive("Large")).Length;
+		await Task.Delay(500);
+		Assert.Equal(size, new FileInfo(Archive("Large")).Length);
+		bar.PauseDownloadCommand.Execute(null);
+		Assert.Equal("Pause", bar.PauseButtonText);
+		await StandIn.Until(() => new FileInfo(Archive("Large")).Length > size);
+
+		bar.CancelDownloadCommand.Execute(null);
+		Assert.True(game.ButtonActive);
+		Assert.Empty(bar.DownloadQueItemControls);
+		await StandIn.Until(() => !File.Exists(Archive("Large")));
+		Assert.Empty(page.LibraryGames);
+	}
+
+	[AvaloniaFact]
+	public async Task A_second_download_waits_in_the_queue_where_it_can_be_started_or_removed()
+	{
+		var services = await StandIn.SignedIn();
+		var (page, bar) = await GamesPage(services);
+		Download(page, "Large");
+		await StandIn.Until(() => File.Exists(Archive("Large")));
+		Download(page, "Small");
+		Download(page, "Extra");
+		Assert.Equal(["Large", "Small", "Extra"], bar.DownloadQueItemControls.Select(item => item.ItemName));
+		Assert.False(File.Exists(Archive("Small")));
+
+		Click(bar.DownloadQueItemControls[2], "Cancel");
+		Assert.Equal(["Large", "Small"], bar.DownloadQueItemControls.Select(item => item.ItemName));
+
+		// Starting a waiting item pauses the running one, which goes on once the started one is in.
+		Click(bar.DownloadQueItemControls[1], "Start");
+		await StandIn.Until(() => page.LibraryGames.Any(game => game.Name == "Small"));
+		Assert.DoesNotContain(page.LibraryGames, game => game.Name == "Large");
+		await StandIn.Until(() => page.LibraryGames.Any(game => game.Name == "Large"));
+		Assert.Empty(bar.DownloadQueItemControls);
+		Assert.DoesNotContain(page.LibraryGames, game => game.Name == "Extra");
+	}
+
+	[AvaloniaFact]
+	public async Task Play_runs_the_game_through_wine_and_adds_the_session_to_its_time()
+	{
+		StandIn.EnsureDisplay();
+		var path = Environment.GetEnvironmentVariable("PATH");
+		Environment.SetEnvironmentVariable("PATH", Path.Combine(StandIn.RepositoryRoot, "stubs", "bin") + ":" + path);
+		Environment.SetEnvironmentVariable("WINE_STANDIN_SECONDS", "1");
+		try
+		{
+			var services = await StandIn.SignedIn();
+			var (page, _) = await GamesPage(services);
+			Download(page, "Small");
+			await StandIn.Until(() => page.LibraryGames.Count == 1);
+			var game = page.SelectedLibraryGame = page.LibraryGames[0];
+			Assert.Equal("Play", page.GameButtonText);
+
+			page.GameButtonClickCommand.Execute(null);
+			Assert.InRange(game.LastTimePlayed, DateTime.Now.AddMinutes(-1), DateTime.Now);
+			await StandIn.Until(() => game.TotalTimePlayed > TimeSpan.Zero);
+			Assert.InRange(game.TotalTimePlayed.TotalSeconds, 1, 10);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("PATH", path);
+		}
+	}
+
+	[Fact]
+	public void Download_text_shows_time_left_in_seconds_or_minutes_sizes_in_units_and_paused()
+	{
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		var service = new DownloadManagerService(null!);
+		const long megabyte = 1024 * 1024;
+		DownloadProgressChangedEventArgs Progress(long received) => new()
+		{
+			TotalBytesToReceive = 100 * megabyte,
+			ReceivedBytesSize = received,
+			BytesPerSecondSpeed = 1536,
+			AverageBytesPerSecondSpeed = megabyte
+		};
+
+		Assert.Equal("1 minutes left   -  1.5KB/s (avg: 1024KB/s)  -  [10MB of 100MB]   ", service.UpdateTitleInfo(Progress(10 * megabyte), false));
+		Assert.StartsWith("30 seconds left", service.UpdateTitleInfo(Progress(70 * megabyte), false));
+		Assert.Equal("Paused", service.UpdateTitleInfo(Progress(10 * megabyte), true));
+	}
+}
