@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.DependencyInjection;
 using SyleLin.Services;
@@ -56,11 +54,7 @@ public class AccountTests
 	public async Task Login_without_a_server_says_it_could_not_connect()
 	{
 		StandIn.NewHome();
-		var unused = new TcpListener(IPAddress.Loopback, 0);
-		unused.Start();
-		var port = ((IPEndPoint)unused.LocalEndpoint).Port;
-		unused.Stop();
-		Environment.SetEnvironmentVariable("SYLELIN_API_URL", $"http://127.0.0.1:{port}");
+		Environment.SetEnvironmentVariable("SYLELIN_API_URL", StandIn.ClosedAddress());
 		var login = (LoginViewModel)LoginWindow(StandIn.Services()).Window.CurrentPage!;
 		login.Username = "anyone";
 		login.Password = "pw";

@@ -1,9 +1,12 @@
 using System.Globalization;
 using Downloader;
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Input;
 using Avalonia.Headless.XUnit;
-using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
 using SketchyLibrary;
 using SketchyLibrary.Models;
@@ -20,13 +23,14 @@ public class GamesTests
 	/// <summary>
 	/// The main window's games page and download bar, with the store list loaded.
 	/// </summary>
-	private static async Task<(GameWindowViewModel Page, DownloadManagerViewModel Bar)> GamesPage(IServiceProvider services)
+	private static async Task<(GameWindowViewModel Page, DownloadManagerViewModel Bar, Window Window)> GamesPage(IServiceProvider services)
 	{
 		var main = services.GetRequiredService<MainWindowViewModel>();
-		new MainWindow { DataContext = main }.Show();
+		var window = new MainWindow { DataContext = main };
+		window.Show();
 		var page = (GameWindowViewModel)main.CurrentPage;
 		await StandIn.Until(() => page.AvailableGames.Count + page.LibraryGames.Count == 3);
-		return (page, (DownloadManagerViewModel)main.StatusContent);
+		return (page, (DownloadManagerViewModel)main.StatusContent, window);
 	}
 
 	private static AvailableGame Download(GameWindowViewModel page, string name)
@@ -37,9 +41,21 @@ public class GamesTests
 		return page.SelectedAvailableGame;
 	}
 
-	private static void Click(DownloadQueItemControl item, string tip) =>
-		item.GetLogicalDescendants().OfType<Button>().Single(button => (string?)ToolTip.GetTip(button) == tip)
-			.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+	/// <summary>
+	/// A pointer click on the middle of the button, which goes to whatever the window finds there.
+	/// </summary>
+	private static async Task Click(Window window, Button button)
+	{
+		await StandIn.Until(() => button.IsEffectivelyVisible);
+		window.UpdateLayout();
+		var point = button.TranslatePoint(new Point(button.Bounds.Width / 2, button.Bounds.Height / 2), window)!.Value;
+		window.MouseMove(point);
+		window.MouseDown(point, MouseButton.Left);
+		window.MouseUp(point, MouseButton.Left);
+	}
+
+	private static Button QueueButton(DownloadQueItemControl item, string tip) =>
+		item.GetLogicalDescendants().OfType<Button>().Single(button => (string?)ToolTip.GetTip(button) == tip);
 
 	private static string Archive(string name) => Path.Combine(SketchyHelpers.AppDataDirectory, "Cache", "Downloads", name + ".zip");
 
@@ -69,7 +85,7 @@ public class GamesTests
 		var owned = accounts.AvailableGames.Single(game => game.Name == "Small");
 		services.GetRequiredService<ISettingsService>().Settings.LibraryGames.Add(new LibraryGame { Name = owned.Name, Guid = owned.Guid });
 
-		var (page, _) = await GamesPage(services);
+		var (page, _, _) = await GamesPage(services);
 
 		Assert.Equal($"Hello, {accounts.UserData.UserName}!", page.UserName);
 		Assert.Equal(["Large", "Extra"], page.AvailableGames.Select(game => game.Name));
@@ -86,7 +102,7 @@ public class GamesTests
 	public async Task Download_installs_the_game_and_moves_it_to_the_library()
 	{
 		var services = await StandIn.SignedIn();
-		var (page, _) = await GamesPage(services);
+		var (page, _, _) = await GamesPage(services);
 
 		var game = Download(page, "Small");
 		Assert.False(game.ButtonActive);
@@ -104,7 +120,7 @@ public class GamesTests
 	public async Task Download_bar_pauses_resumes_and_cancels_the_download()
 	{
 		var services = await StandIn.SignedIn();
-		var (page, bar) = await GamesPage(services);
+		var (page, bar, _) = await GamesPage(services);
 		var game = Download(page, "Large");
 		await StandIn.Until(() => bar.DownloadProgressText.Contains("left"));
 		Assert.Equal("Large", bar.DownloadTitleText);
@@ -130,7 +146,7 @@ public class GamesTests
 	public async Task A_second_download_waits_in_the_queue_where_it_can_be_started_or_removed()
 	{
 		var services = await StandIn.SignedIn();
-		var (page, bar) = await GamesPage(services);
+		var (page, bar, window) = await GamesPage(services);
 		Download(page, "Large");
 		await StandIn.Until(() => File.Exists(Archive("Large")));
 		Download(page, "Small");
@@ -138,11 +154,12 @@ public class GamesTests
 		Assert.Equal(["Large", "Small", "Extra"], bar.DownloadQueItemControls.Select(item => item.ItemName));
 		Assert.False(File.Exists(Archive("Small")));
 
-		Click(bar.DownloadQueItemControls[2], "Cancel");
+		await Click(window, window.GetVisualDescendants().OfType<Button>().Single(button => button.Content as string == "Que"));
+		await Click(window, QueueButton(bar.DownloadQueItemControls[2], "Cancel"));
 		Assert.Equal(["Large", "Small"], bar.DownloadQueItemControls.Select(item => item.ItemName));
 
 		// Starting a waiting item pauses the running one, which goes on once the started one is in.
-		Click(bar.DownloadQueItemControls[1], "Start");
+		await Click(window, QueueButton(bar.DownloadQueItemControls[1], "Start"));
 		await StandIn.Until(() => page.LibraryGames.Any(game => game.Name == "Small"));
 		Assert.DoesNotContain(page.LibraryGames, game => game.Name == "Large");
 		await StandIn.Until(() => page.LibraryGames.Any(game => game.Name == "Large"));
@@ -160,7 +177,7 @@ public class GamesTests
 		try
 		{
 			var services = await StandIn.SignedIn();
-			var (page, _) = await GamesPage(services);
+			var (page, _, _) = await GamesPage(services);
 			Download(page, "Small");
 			await StandIn.Until(() => page.LibraryGames.Count == 1);
 			var game = page.SelectedLibraryGame = page.LibraryGames[0];

@@ -45,9 +45,10 @@ public class LibraryAndUpdaterTests
 	}
 
 	[Fact]
-	public void CrashService_keeps_the_last_record_until_cleared()
+	public void CrashService_keeps_the_last_record_until_cleared_in_the_app_data_folder()
 	{
-		StandIn.NewHome();
+		var home = StandIn.NewHome();
+		Assert.Equal(Path.Combine(home, ".config", "SyleLin"), SketchyHelpers.AppDataDirectory);
 		Assert.Null(CrashService.GetCrashData());
 		try
 		{
@@ -57,7 +58,7 @@ public class LibraryAndUpdaterTests
 		{
 			CrashService.SetCrashData(exception);
 		}
-		Assert.Contains(nameof(CrashService_keeps_the_last_record_until_cleared), CrashService.GetCrashData()!.StackTrace);
+		Assert.Contains(nameof(CrashService_keeps_the_last_record_until_cleared_in_the_app_data_folder), CrashService.GetCrashData()!.StackTrace);
 
 		CrashService.SetCrashData(new Exception("second"));
 		var record = CrashService.GetCrashData()!;

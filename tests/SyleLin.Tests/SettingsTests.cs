@@ -102,6 +102,13 @@ public class SettingsTests
 		Assert.Equal("Do you want to update to 1.10.0 now?", asked);
 		Assert.True(updates.LoadingButtonEnabled);
 		Assert.Equal("Check for updates", updates.LoadingButtonContent);
+
+		// Without a server no update is offered.
+		asked = null;
+		Environment.SetEnvironmentVariable("SYLELIN_API_URL", StandIn.ClosedAddress());
+		updates = await Check("1.9.0");
+		Assert.Null(asked);
+		Assert.True(updates.LoadingButtonEnabled);
 	}
 
 	[Fact]

@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using Avalonia;
 using Avalonia.Headless;
 using GameLauncherApi;
@@ -58,6 +60,18 @@ public static class StandIn
 		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
 		Environment.SetEnvironmentVariable("SYLELIN_API_URL", Address.Value);
 		return home;
+	}
+
+	/// <summary>
+	/// An address on this machine where no server listens.
+	/// </summary>
+	public static string ClosedAddress()
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return $"http://127.0.0.1:{port}";
 	}
 
 	/// <summary>
