@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO.Compression;
+using System.Text.Json;
 using SketchyLibrary;
 using SketchyLibrary.Services.Crash;
 
@@ -110,13 +111,20 @@ public class LibraryAndUpdaterTests
 		var start = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "SyleLin")) { RedirectStandardError = true };
 		// Without a display the start throws.
 		start.Environment["DISPLAY"] = "";
-		using (var launcher = Process.Start(start)!) await launcher.WaitForExitAsync();
-		var first = CrashService.GetCrashData()!.CrashDate;
+		// Each crash writes its record, and the restart starts before the first process exits: watch from the start.
+		var crashDates = new HashSet<DateTimeOffset>();
+		int Watch()
+		{
+			try { if (CrashService.GetCrashData() is { } record) crashDates.Add(record.CrashDate); }
+			catch (JsonException) { } // read while a launcher was writing it
+			return crashDates.Count;
+		}
+		using var launcher = Process.Start(start)!;
+		await StandIn.Until(() => Watch() >= 2 && launcher.HasExited);
 
 		// The restarted launcher crashes too; it finds a record under 10 s old and does not restart.
-		await StandIn.Until(() => CrashService.GetCrashData()?.CrashDate > first);
-		var second = CrashService.GetCrashData()!.CrashDate;
-		await Task.Delay(TimeSpan.FromSeconds(4));
-		Assert.Equal(second, CrashService.GetCrashData()!.CrashDate);
+		var quietUntil = DateTime.UtcNow.AddSeconds(5);
+		await StandIn.Until(() => Watch() > 2 || DateTime.UtcNow > quietUntil);
+		Assert.Equal(2, crashDates.Count);
 	}
 }
