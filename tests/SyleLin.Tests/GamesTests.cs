@@ -154,7 +154,10 @@ public class GamesTests
 		Assert.Equal(["Large", "Small", "Extra"], bar.DownloadQueItemControls.Select(item => item.ItemName));
 		Assert.False(File.Exists(Archive("Small")));
 
-		await Click(window, window.GetVisualDescendants().OfType<Button>().Single(button => button.Content as string == "Que"));
+		// The download bar's buttons join the visual tree on a layout pass after the bar turns visible.
+		Button? queue = null;
+		await StandIn.Until(() => (queue = window.GetVisualDescendants().OfType<Button>().SingleOrDefault(button => button.Content as string == "Que")) is not null);
+		await Click(window, queue!);
 		await Click(window, QueueButton(bar.DownloadQueItemControls[2], "Cancel"));
 		Assert.Equal(["Large", "Small"], bar.DownloadQueItemControls.Select(item => item.ItemName));
 

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.IO.Compression;
-using System.Text.Json;
+using System.Net;
+using System.Net.Sockets;
 using SketchyLibrary;
 using SketchyLibrary.Services.Crash;
 
@@ -108,23 +109,27 @@ public class LibraryAndUpdaterTests
 	public async Task A_crash_at_start_is_stored_and_restarts_the_launcher_once()
 	{
 		StandIn.NewHome();
-		var start = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "SyleLin")) { RedirectStandardError = true };
-		// Without a display the start throws.
-		start.Environment["DISPLAY"] = "";
-		// Each crash writes its record, and the restart starts before the first process exits: watch from the start.
-		var crashDates = new HashSet<DateTimeOffset>();
-		int Watch()
-		{
-			try { if (CrashService.GetCrashData() is { } record) crashDates.Add(record.CrashDate); }
-			catch (JsonException) { } // read while a launcher was writing it
-			return crashDates.Count;
-		}
+		// Each launcher connects once to this display, which closes the connection, so its start throws.
+		using var display = new TcpListener(IPAddress.Loopback, 0);
+		display.Start();
+		var start = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "SyleLin"));
+		start.Environment["DISPLAY"] = $"127.0.0.1:{((IPEndPoint)display.LocalEndpoint).Port - 6000}";
 		using var launcher = Process.Start(start)!;
-		await StandIn.Until(() => Watch() >= 2 && launcher.HasExited);
 
-		// The restarted launcher crashes too; it finds a record under 10 s old and does not restart.
-		var quietUntil = DateTime.UtcNow.AddSeconds(5);
-		await StandIn.Until(() => Watch() > 2 || DateTime.UtcNow > quietUntil);
-		Assert.Equal(2, crashDates.Count);
+		// Waiting connections stay queued, so none is missed. The restarted launcher finds a record
+		// under 10 s old and does not restart: a third start would come soon after the second.
+		var starts = 0;
+		while (starts < 3)
+		{
+			using var wait = new CancellationTokenSource(TimeSpan.FromSeconds(starts < 2 ? 30 : 5));
+			try
+			{
+				using var connection = await display.AcceptTcpClientAsync(wait.Token);
+				// The first launcher stored its record before it started the second, which waits on this connection.
+				if (++starts == 2) Assert.Equal("XOpenDisplay failed", CrashService.GetCrashData()!.ErrorMessage);
+			}
+			catch (OperationCanceledException) { break; }
+		}
+		Assert.Equal(2, starts);
 	}
 }

@@ -117,10 +117,9 @@ public static class StandIn
 	public static void EnsureDisplay()
 	{
 		if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"))) return;
-		var display = $":{Random.Shared.Next(100, 200)}";
-		var xvfb = Process.Start("Xvfb", $"{display} -nolisten tcp")!;
+		var xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp") { RedirectStandardOutput = true })!;
 		AppDomain.CurrentDomain.ProcessExit += (_, _) => xvfb.Kill();
-		Environment.SetEnvironmentVariable("DISPLAY", display);
-		Thread.Sleep(1000);
+		// Xvfb picks a free display and writes its number once it takes connections.
+		Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
 	}
 }
