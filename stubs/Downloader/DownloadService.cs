@@ -42,7 +42,8 @@ public class DownloadService(DownloadConfiguration configuration) : IDownloadSer
 		Start(address, uri => Path.Combine(folder.FullName, Path.GetFileName(uri.LocalPath)));
 
 	/// <summary>
-	/// A call on a download that is already running resumes it and waits for its end.
+	/// A call on a download that is already running resumes it and waits for its end. An address
+	/// that is not a URI throws here, and the service stays idle.
 	/// </summary>
 	private Task Start(string address, Func<Uri, string> fileName)
 	{
@@ -51,10 +52,11 @@ public class DownloadService(DownloadConfiguration configuration) : IDownloadSer
 			Resume();
 			return _running;
 		}
+		var uri = new Uri(address);
 		IsBusy = true;
 		_cancellation = new CancellationTokenSource();
 		var context = SynchronizationContext.Current;
-		_running = Task.Run(() => Download(new Uri(address), fileName, context));
+		_running = Task.Run(() => Download(uri, fileName, context));
 		return _running;
 	}
 

@@ -11,6 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 using SketchyLibrary;
 using SketchyLibrary.Models;
 using SyleLin.Controls;
+using SyleLin.Models;
 using SyleLin.Services;
 using SyleLin.Services.Download;
 using SyleLin.ViewModels;
@@ -99,6 +100,20 @@ public class GamesTests
 	}
 
 	[AvaloniaFact]
+	public async Task Games_page_still_shows_the_library_when_the_store_cannot_be_reached()
+	{
+		var services = await StandIn.SignedIn();
+		services.GetRequiredService<ISettingsService>().Settings.LibraryGames.Add(new LibraryGame { Name = "Owned", Guid = Guid.NewGuid() });
+		Environment.SetEnvironmentVariable("SYLELIN_API_URL", StandIn.ClosedAddress());
+
+		var page = services.GetRequiredService<GameWindowViewModel>();
+
+		await StandIn.Until(() => page.LibraryGames.Count == 1);
+		Assert.Empty(page.AvailableGames);
+		Assert.Same(page.LibraryGames[0], page.SelectedLibraryGame);
+	}
+
+	[AvaloniaFact]
 	public async Task Download_installs_the_game_and_moves_it_to_the_library()
 	{
 		var services = await StandIn.SignedIn();
@@ -168,6 +183,57 @@ public class GamesTests
 		await StandIn.Until(() => page.LibraryGames.Any(game => game.Name == "Large"));
 		Assert.Empty(bar.DownloadQueItemControls);
 		Assert.DoesNotContain(page.LibraryGames, game => game.Name == "Extra");
+	}
+
+	[AvaloniaFact]
+	public async Task Starting_a_waiting_download_while_another_game_installs_installs_both_under_their_own_names()
+	{
+		var services = await StandIn.SignedIn();
+		var (page, bar, _) = await GamesPage(services);
+		var manager = services.GetRequiredService<IDownloadManagerService>();
+		// Large takes two seconds at the speed limit, so Extra waits in the queue.
+		Download(page, "Large");
+		Download(page, "Extra");
+		var extra = bar.DownloadQueItemControls.Single(item => item.ItemName == "Extra").QueItem;
+		// The user starts the waiting game while the bar shows the first one installing.
+		manager.NotifyOnInstallStarted += (_, item) =>
+		{
+			if (item.Name == "Large") manager.StartQueItemDownload(extra);
+		};
+
+		await StandIn.Until(() => page.LibraryGames.Count == 2);
+		Assert.All(page.LibraryGames, game => Assert.Equal(Path.Combine(SketchyHelpers.AppDataDirectory, "Library", game.Name, game.Name + ".exe"), game.GameExecutablePath));
+	}
+
+	[AvaloniaFact]
+	public async Task Downloads_that_fail_cannot_start_or_cannot_install_leave_the_queue_and_the_next_one_runs()
+	{
+		var services = await StandIn.SignedIn();
+		// The main window's view models listen to the download service, as in the launcher.
+		var page = (GameWindowViewModel)services.GetRequiredService<MainWindowViewModel>().CurrentPage;
+		await StandIn.Until(() => page.AvailableGames.Count == 3);
+		var manager = services.GetRequiredService<IDownloadManagerService>();
+		var (removed, installed) = (new List<string>(), new List<string>());
+		manager.NotifyQueItemRemoved += (_, item) => removed.Add(item.Name);
+		manager.NotifyOnInstallCompleted += (_, game) => installed.Add(game.Name);
+		DownloadItem Game(string name, string? url = null)
+		{
+			var game = page.AvailableGames.Single(game => game.Name == name);
+			return new DownloadItem { Name = name, FileName = name + ".zip", Url = url ?? game.DownloadUrl, GameGuid = game.Guid };
+		}
+		var noExecutable = $"{AccountService.RequestUrl}/files/launcher/{StandIn.Latest}-linux.zip";
+
+		// Large runs for two seconds at the speed limit, so the others wait in the queue behind it.
+		manager.AddDownload(Game("Large"));
+		manager.AddDownload(new DownloadItem { Name = "Bad address", FileName = "Bad.zip", Url = "not an address" });
+		manager.AddDownload(new DownloadItem { Name = "No server", FileName = "Closed.zip", Url = StandIn.ClosedAddress() + "/Closed.zip" });
+		manager.AddDownload(Game("Small", noExecutable));
+		manager.AddDownload(new DownloadItem { Name = "No file name", FolderPath = Directory.CreateTempSubdirectory().FullName, Url = noExecutable });
+		manager.AddDownload(Game("Extra"));
+
+		await StandIn.Until(() => removed.Count == 6);
+		Assert.Equal(["Large", "Bad address", "No server", "Small", "No file name", "Extra"], removed);
+		Assert.Equal(["Large", "Extra"], installed);
 	}
 
 	[AvaloniaFact]

@@ -1,4 +1,7 @@
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Input;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
@@ -55,6 +58,22 @@ public class SettingsTests
 			}
 		}
 		Assert.Equal(part.Keys.Order(), classesSeen.Order());
+	}
+
+	[AvaloniaFact]
+	public void Titled_check_box_reads_back_the_users_click()
+	{
+		var row = new TitledCheckBoxControl { Checked = true };
+		var window = new Window { Content = row };
+		window.Show();
+		var box = row.GetVisualDescendants().OfType<CheckBox>().Single();
+		var middle = box.TranslatePoint(new Point(box.Bounds.Width / 2, box.Bounds.Height / 2), window)!.Value;
+
+		window.MouseDown(middle, MouseButton.Left);
+		window.MouseUp(middle, MouseButton.Left);
+
+		Assert.False(box.IsChecked);
+		Assert.False(row.Checked);
 	}
 
 	[AvaloniaFact]

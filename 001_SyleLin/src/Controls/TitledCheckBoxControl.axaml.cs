@@ -38,12 +38,11 @@ public partial class TitledCheckBoxControl : UserControl
     }
 
     /// <summary>
-    /// Returns the last value assigned here, not CheckBox.IsChecked, so user clicks do not change
-    /// it.
+    /// Reads CheckBox.IsChecked, so a user's click shows here as well as a value assigned here.
     /// </summary>
     public bool Checked
     {
-        get => _checked;
+        get => CheckBox.IsChecked == true;
         set
         {
             _checked = value;

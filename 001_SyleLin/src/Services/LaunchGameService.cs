@@ -40,7 +40,7 @@ public class LaunchGameService : ILaunchGameService
             };
         }
 
-        Process process = new()
+        using Process process = new()
         {
             StartInfo = startInfo
         };

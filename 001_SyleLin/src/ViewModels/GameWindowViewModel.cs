@@ -16,6 +16,7 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using RestSharp.Serializers;
 using SketchyLibrary.Models;
+using SketchyLibrary.Services.Logger;
 using SyleLin.Models;
 using SyleLin.Models.ApiModels;
 using SyleLin.Services;
@@ -112,7 +113,10 @@ public partial class GameWindowViewModel : ViewModelBase
         AvailableGames.Clear();
         PropertyChanged += SelectedGameOnPropertyChanged;
 
-        UpdateGamesList();
+        // A failure while loading is logged rather than lost in the unobserved task.
+        UpdateGamesList().ContinueWith(
+            task => SketchyLogger.Log().Error(task.Exception, "Loading the games list failed"),
+            TaskContinuationOptions.OnlyOnFaulted);
     }
 
     private void SelectedGameOnPropertyChanged(object? sender, PropertyChangedEventArgs e)
@@ -167,22 +171,24 @@ public partial class GameWindowViewModel : ViewModelBase
             
             _downloadManagerService.AddDownload(download);
 
-            _downloadManagerService.NotifyOnDownloadCanceled += (sender, e) =>
-            {
-                foreach (var game in AvailableGames)
-                {
-                    if (e.GameGuid == game.Guid)
-                    {
-                        game.ButtonActive = true;
-                    }
-                }
-            };
-            
-            // Removing before adding keeps exactly one install handler however many downloads are
-            // started. Otherwise each completed install would run the remove-and-add once per
-            // earlier download.
+            // Removing before adding keeps exactly one cancel and one install handler however many
+            // downloads are started. Otherwise each completed install would run the remove-and-add
+            // once per earlier download.
+            _downloadManagerService.NotifyOnDownloadCanceled -= DownloadManagerServiceOnNotifyOnDownloadCanceled;
+            _downloadManagerService.NotifyOnDownloadCanceled += DownloadManagerServiceOnNotifyOnDownloadCanceled;
             _downloadManagerService.NotifyOnInstallCompleted -= DownloadManagerServiceOnNotifyOnInstallCompleted;
             _downloadManagerService.NotifyOnInstallCompleted += DownloadManagerServiceOnNotifyOnInstallCompleted;
+        }
+    }
+
+    private void DownloadManagerServiceOnNotifyOnDownloadCanceled(object? sender, DownloadItem e)
+    {
+        foreach (var game in AvailableGames)
+        {
+            if (e.GameGuid == game.Guid)
+            {
+                game.ButtonActive = true;
+            }
         }
     }
 
@@ -239,7 +245,8 @@ public partial class GameWindowViewModel : ViewModelBase
     
     private async Task UpdateGamesList()
     {
-        var games = await _accountService.GetStoreGames();
+        // A store that cannot be reached offers no games, and the library is still shown.
+        var games = await _accountService.GetStoreGames() ?? [];
 
         if (games.Count < 0) return;
 

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using SketchyLibrary.Models;
 using SketchyLibrary.Services.Logger;
@@ -248,7 +249,7 @@ public partial class DownloadManagerService : ObservableObject, IDownloadManager
         _activeDownloadService      = downloadItem.DownloadService;
         
         // The active item is also kept in the queue list. It leaves the list only when it is
-        // cancelled or after its install step.
+        // cancelled, fails, or after its install step.
         AddDownloadToQue(CurrentActiveDownloadItem);
         
         SketchyLogger.Log().Information("{game} Added to Que", downloadItem.Name);
@@ -263,21 +264,33 @@ public partial class DownloadManagerService : ObservableObject, IDownloadManager
         // An empty name keeps the previous title text.
         if(!string.IsNullOrEmpty(downloadItem.Name)) DownloadTitleText = downloadItem.Name;
         
-        // Without a file name the download goes into the item's folder; otherwise into the downloads cache under that name
-        if (string.IsNullOrWhiteSpace(downloadItem.FileName))
+        try
         {
-            await _activeDownloadService.DownloadFileTaskAsync(downloadItem.Url, new DirectoryInfo(downloadItem.FolderPath))
-                .ConfigureAwait(false);
+            // Without a file name the download goes into the item's folder; otherwise into the downloads cache under that name
+            if (string.IsNullOrWhiteSpace(downloadItem.FileName))
+            {
+                await _activeDownloadService.DownloadFileTaskAsync(downloadItem.Url, new DirectoryInfo(downloadItem.FolderPath))
+                    .ConfigureAwait(false);
+            }
+            else
+            {
+                await _activeDownloadService.DownloadFileTaskAsync(downloadItem.Url, Path.Combine(_downloadPath, downloadItem.FileName))
+                    .ConfigureAwait(false);
+            }
         }
-        else
+        catch (Exception e)
         {
-            await _activeDownloadService.DownloadFileTaskAsync(downloadItem.Url, Path.Combine(_downloadPath, downloadItem.FileName))
-                .ConfigureAwait(false);
+            // A download that cannot start leaves the queue on the UI thread, which starts the next
+            // item.
+            SketchyLogger.Log().Error(e, "Download failed: {game}", downloadItem.Name);
+            Dispatcher.UIThread.Post(() => RemoveQueItem(downloadItem));
+            return;
         }
         
+        // The item's own service, since the active one may belong to another item by now.
         if (downloadItem.ValidateData)
-            await ValidateDataAsync(_activeDownloadService.Package.FileName,
-                    _activeDownloadService.Package.TotalFileSize)
+            await ValidateDataAsync(downloadItem.DownloadService!.Package.FileName,
+                    downloadItem.DownloadService.Package.TotalFileSize)
                 .ConfigureAwait(false);
     }
 
@@ -295,7 +308,7 @@ public partial class DownloadManagerService : ObservableObject, IDownloadManager
 
     /// <summary>
     /// The cancelled and error branches return early, so only a successful download reaches
-    /// InstallGame.
+    /// InstallGame. A failed item is taken out of the queue.
     /// </summary>
     private void OnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
     {
@@ -316,10 +329,14 @@ public partial class DownloadManagerService : ObservableObject, IDownloadManager
             DownloadInfoText = title;
             DownloadTitleText = string.Empty;
             Console.Error.WriteLine(e.Error);
+            // The failed item leaves the queue, which starts the next one if it was the active one.
+            var failedItem = DownloadQueList.FirstOrDefault(item => item.DownloadService == sender);
+            if (failedItem != null) RemoveQueItem(failedItem);
             return;
         }
 
-        IsDownloading = DownloadQueList.Count > 0;
+        // The finished item is still in the list until InstallGame removes it.
+        IsDownloading = DownloadQueList.Count > 1;
         ProgressPercentage = 0;
         DownloadInfoText = title; 
         DownloadTitleText = string.Empty;
@@ -331,51 +348,64 @@ public partial class DownloadManagerService : ObservableObject, IDownloadManager
 
     private async Task InstallGame()
     {
-        NotifyOnInstallStarted?.Invoke(this, CurrentActiveDownloadItem);
+        // A queued item started during the install becomes the active one, so the finished item
+        // is kept here.
+        var installItem = CurrentActiveDownloadItem;
+        NotifyOnInstallStarted?.Invoke(this, installItem);
         
-        // This matches _downloadPath, so only items saved under a FileName are found here.
-        var zipPath = Path.Combine(SketchyHelpers.AppDataDirectory, "Cache", "Downloads", CurrentActiveDownloadItem.FileName);
-        if (Path.Exists(zipPath))
+        try
         {
-            var installDirectoryPath = Path.Combine(SketchyHelpers.AppDataDirectory, "Library", CurrentActiveDownloadItem.Name);
-            var zip = new ZipHelper();
-            zip.UnzipProgressChanged += (sender, d) =>
+            // This matches _downloadPath, so only items saved under a FileName are found here;
+            // without one the path is the folder itself, which is not a file.
+            var zipPath = Path.Combine(SketchyHelpers.AppDataDirectory, "Cache", "Downloads", installItem.FileName ?? string.Empty);
+            if (File.Exists(zipPath))
             {
-                NotifyOnInstallProgressInfoChanged?.Invoke(this, d);
-            };
-            await zip.ExtractAsync(zipPath, installDirectoryPath, true);
-            // The archive is deleted only after extraction has finished.
-            File.Delete(zipPath);
-            
-            // SingleOrDefault throws if two available games share a Guid. If none matches, no
-            // LibraryGame is reported.
-            var availableGameData = _accountService.AvailableGames.SingleOrDefault(g => g.Guid == CurrentActiveDownloadItem.GameGuid);
-            // Only the top folder of the install is searched, and the first .exe found becomes the
-            // executable. With no .exe, building LibraryGame throws InvalidOperationException.
-            var gameExecutablePath = Directory.GetFiles(installDirectoryPath, "*.exe").FirstOrDefault();
-            
-            if (availableGameData != null)
-            {
-                var installedGame = new LibraryGame
+                var installDirectoryPath = Path.Combine(SketchyHelpers.AppDataDirectory, "Library", installItem.Name);
+                var zip = new ZipHelper();
+                zip.UnzipProgressChanged += (sender, d) =>
                 {
-                    Name = availableGameData.Name,
-                    BackgroundUrl = availableGameData.BackgroundUrl,
-                    Guid = availableGameData.Guid,
-                    IconUrl = availableGameData.IconUrl,
-                    Version = availableGameData.Version,
-                    InstallDirectoryPath = installDirectoryPath,
-                    GameExecutablePath = gameExecutablePath ??
-                                         throw new InvalidOperationException()
+                    NotifyOnInstallProgressInfoChanged?.Invoke(this, d);
                 };
-                SketchyLogger.Log().Information("Install Complete: {gameName}", availableGameData.Name);
+                await zip.ExtractAsync(zipPath, installDirectoryPath, true);
+                // The archive is deleted only after extraction has finished.
+                File.Delete(zipPath);
                 
-                NotifyOnInstallCompleted?.Invoke(this, installedGame);
+                // SingleOrDefault throws if two available games share a Guid. If none matches, no
+                // LibraryGame is reported.
+                var availableGameData = _accountService.AvailableGames.SingleOrDefault(g => g.Guid == installItem.GameGuid);
+                // Only the top folder of the install is searched, and the first .exe found becomes the
+                // executable. With no .exe, building LibraryGame throws InvalidOperationException,
+                // which is logged below.
+                var gameExecutablePath = Directory.GetFiles(installDirectoryPath, "*.exe").FirstOrDefault();
+                
+                if (availableGameData != null)
+                {
+                    var installedGame = new LibraryGame
+                    {
+                        Name = availableGameData.Name,
+                        BackgroundUrl = availableGameData.BackgroundUrl,
+                        Guid = availableGameData.Guid,
+                        IconUrl = availableGameData.IconUrl,
+                        Version = availableGameData.Version,
+                        InstallDirectoryPath = installDirectoryPath,
+                        GameExecutablePath = gameExecutablePath ??
+                                             throw new InvalidOperationException()
+                    };
+                    SketchyLogger.Log().Information("Install Complete: {gameName}", availableGameData.Name);
+                    
+                    NotifyOnInstallCompleted?.Invoke(this, installedGame);
+                }
             }
         }
+        catch (Exception e)
+        {
+            // A failed install is logged, and the item still leaves the queue below.
+            SketchyLogger.Log().Error(e, "Install failed: {game}", installItem.Name);
+        }
 
-        // The finished item's service is still the active one, so this goes through
-        // CancelDownload, which also starts the next queued item.
-        if (DownloadQueList.Contains(CurrentActiveDownloadItem)) RemoveQueItem(CurrentActiveDownloadItem);
+        // Unless another item was started meanwhile, the finished item's service is still the
+        // active one, so this goes through CancelDownload, which also starts the next queued item.
+        if (DownloadQueList.Contains(installItem)) RemoveQueItem(installItem);
     }
 
     private void OnDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
