@@ -202,7 +202,7 @@ public class GamesTests
 		};
 
 		await StandIn.Until(() => page.LibraryGames.Count == 2);
-		Assert.All(page.LibraryGames, game => Assert.Equal(Path.Combine(SketchyHelpers.AppDataDirectory, "Library", game.Name, game.Name + ".exe"), game.GameExecutablePath));
+		Assert.All(page.LibraryGames, game => Assert.Equal(Path.Combine(SketchyHelpers.AppDataDirectory, "Library", game.Name!, game.Name + ".exe"), game.GameExecutablePath));
 	}
 
 	[AvaloniaFact]
@@ -215,11 +215,11 @@ public class GamesTests
 		var manager = services.GetRequiredService<IDownloadManagerService>();
 		var (removed, installed) = (new List<string>(), new List<string>());
 		manager.NotifyQueItemRemoved += (_, item) => removed.Add(item.Name);
-		manager.NotifyOnInstallCompleted += (_, game) => installed.Add(game.Name);
+		manager.NotifyOnInstallCompleted += (_, game) => installed.Add(game.Name!);
 		DownloadItem Game(string name, string? url = null)
 		{
 			var game = page.AvailableGames.Single(game => game.Name == name);
-			return new DownloadItem { Name = name, FileName = name + ".zip", Url = url ?? game.DownloadUrl, GameGuid = game.Guid };
+			return new DownloadItem { Name = name, FileName = name + ".zip", Url = url ?? game.DownloadUrl!, GameGuid = game.Guid };
 		}
 		var noExecutable = $"{AccountService.RequestUrl}/files/launcher/{StandIn.Latest}-linux.zip";
 
