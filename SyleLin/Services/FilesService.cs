@@ -11,9 +11,9 @@ public class FilesService(Window target) : IFilesService
 {
     public async Task<IStorageFile?> OpenFileAsync()
     {
-        var topLevel = target.StorageProvider;
+        var storageProvider = target.StorageProvider;
 
-        var files = await topLevel.OpenFilePickerAsync(new FilePickerOpenOptions
+        var files = await storageProvider.OpenFilePickerAsync(new FilePickerOpenOptions
         {
             Title = "Open Text File",
             AllowMultiple = false
@@ -25,10 +25,10 @@ public class FilesService(Window target) : IFilesService
 
     public async Task<IStorageFile?> SaveFileAsync()
     {
-        var topLevel = target.StorageProvider;
+        var storageProvider = target.StorageProvider;
 
         // Returns null when the user cancels the dialog.
-        return await topLevel.SaveFilePickerAsync(new FilePickerSaveOptions
+        return await storageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
         {
             Title = "Save Text File"
         });

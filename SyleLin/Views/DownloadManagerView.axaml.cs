@@ -31,15 +31,15 @@ public partial class DownloadManagerView : UserControl
         
         Bar.Height = BarMinHeight;
         
-        var tempTimer = new DispatcherTimer
+        var barTimer = new DispatcherTimer
         {
             Interval = TimeSpan.FromSeconds(1.0 / 60)
         };
-        tempTimer.Tick += TempTimerOnTick;
-        tempTimer.Start();
+        barTimer.Tick += BarTimerOnTick;
+        barTimer.Start();
     }
 
-    private void TempTimerOnTick(object? sender, EventArgs e)
+    private void BarTimerOnTick(object? sender, EventArgs e)
     {
         if (!_isPointerOver)
         {

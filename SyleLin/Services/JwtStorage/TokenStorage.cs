@@ -30,8 +30,8 @@ public class TokenStorage : ITokenStorage
         Directory.CreateDirectory(_appFolder);
         SketchyLogger.Log().Information("Saved JWT.sec");
         var jsonString  = JsonSerializer.Serialize(model);
-        var protected1  = _protector.Protect(jsonString);
-        File.WriteAllText(_filePath, protected1);
+        var protectedText = _protector.Protect(jsonString);
+        File.WriteAllText(_filePath, protectedText);
     }
     
     public JwtModel Load()
