@@ -64,7 +64,7 @@ public partial class DownloadManagerService : ObservableObject, IDownloadManager
             // minimum size of remaining bytes per chunk file.
             MinimumSizeOfChunking = 1024L,
             // minimum size of a chunk 
-            MinimumChunkSize = (long)(0),
+            MinimumChunkSize = 0,
             // setting for reserving storage space for downloading file before start.
             ReserveStorageSpaceBeforeStartingDownload = false,
             // EnableLiveStreaming true, can downloading the stream data directly from server. 
@@ -82,7 +82,7 @@ public partial class DownloadManagerService : ObservableObject, IDownloadManager
                 KeepAlive = true,
                 ProtocolVersion = HttpVersion.Version11, // Default value is HttpVersion.Version11
                 UseDefaultCredentials = false,
-                UserAgent =$"{Assembly.GetExecutingAssembly().GetName().Version?.ToString(3) ?? ""}"
+                UserAgent = Assembly.GetExecutingAssembly().GetName().Version?.ToString(3) ?? ""
             }
         };
     }
@@ -355,9 +355,9 @@ public partial class DownloadManagerService : ObservableObject, IDownloadManager
         
         try
         {
-            // This matches _downloadPath, so only items saved under a FileName are found here;
-            // without one the path is the folder itself, which is not a file.
-            var zipPath = Path.Combine(SketchyHelpers.AppDataDirectory, "Cache", "Downloads", installItem.FileName ?? string.Empty);
+            // Only items saved under a FileName are found here; without one the path is the
+            // downloads folder itself, which is not a file.
+            var zipPath = Path.Combine(_downloadPath, installItem.FileName ?? string.Empty);
             if (File.Exists(zipPath))
             {
                 var installDirectoryPath = Path.Combine(SketchyHelpers.AppDataDirectory, "Library", installItem.Name);

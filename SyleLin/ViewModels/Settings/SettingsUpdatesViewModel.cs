@@ -44,7 +44,7 @@ public partial class SettingsUpdatesViewModel : ViewModelBase
         _accountService = accountService;
         _settingsService = settingsService;
         // Read once here, so the text shows the version loaded when this view model was built.
-        Version = settingsService.Settings.Version.ToString();
+        Version = settingsService.Settings.Version;
         CurrentVersionText = "CurrentVersion: " + Version;
         LoadingButtonContent = "Check for updates";
     }
@@ -66,7 +66,7 @@ public partial class SettingsUpdatesViewModel : ViewModelBase
         // although a string comparison would say otherwise. A null result from the service means
         // no update is offered.
         if (latestUpdate != null &&
-            new Version(_settingsService.Settings.Version.ToString()) < new Version(latestUpdate.version))
+            new Version(_settingsService.Settings.Version) < new Version(latestUpdate.version))
         {
             var result =
                 await new MessageBox("Do you want to update to " + latestUpdate.version + " now?",
