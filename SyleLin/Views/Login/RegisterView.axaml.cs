@@ -1,5 +1,3 @@
-#pragma warning disable CA2255
-
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
